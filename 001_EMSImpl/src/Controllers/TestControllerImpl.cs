@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 using Zentevik.GALNENIA.SpeechExec.Common.SystemSettings.Enterprise;
 using Zentevik.GALNENIA.SpeechExec.Core;
 using Zentevik.GALNENIA.SpeechExec.Enterprise.LicenseClient;
-using Zentevik.GALNENIA.SpeechExec.Trace;
+using Zentevik.GALNENIA.SpeechExec;
 using Newtonsoft.Json.Linq;
 using SEEConfigServiceForIIS.Enums;
 using SEEConfigServiceForIIS.Helpers;

@@ -1,0 +1,4 @@
+namespace EMS.Impl.Controllers
+{
+    public class TestController : TestControllerImpl { }
+}

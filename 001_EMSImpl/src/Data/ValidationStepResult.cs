@@ -1,0 +1,7 @@
+namespace EMS.Impl.Data
+{
+    public enum ValidationStepResult
+    {
+        Skipped,
+    }
+}

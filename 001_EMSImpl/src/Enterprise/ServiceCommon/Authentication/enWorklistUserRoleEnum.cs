@@ -1,0 +1,7 @@
+namespace Enterprise.ServiceCommon.Authentication
+{
+    public enum enWorklistUserRoleEnum
+    {
+        NotSpecified,
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace EMS.Impl.Exceptions
+{
+    public class DictationNotSupportedException : Exception
+    {
+        public DictationNotSupportedException(string message) : base(message)
+        {
+        }
+    }
+}

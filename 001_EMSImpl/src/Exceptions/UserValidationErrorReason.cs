@@ -1,0 +1,9 @@
+namespace EMS.Impl.Exceptions
+{
+    public enum UserValidationErrorReason
+    {
+        InvalidCredentials,
+        NotAllowedToUseMobile,
+        FailedToAuthenticateAtEMSLicenserServer,
+    }
+}

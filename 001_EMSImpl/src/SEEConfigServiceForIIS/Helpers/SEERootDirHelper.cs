@@ -1,0 +1,28 @@
+using System.IO;
+using System.Linq;
+using SEEConfigServiceForIIS.Enums;
+
+namespace SEEConfigServiceForIIS.Helpers
+{
+    public class SEERootDirHelper
+    {
+        private static readonly string[] RootFolders = { "SystemConfiguration", "Users" };
+
+        /// <summary>
+        /// Throws DirectoryNotFoundException, naming what is missing, when the element's folders are not there.
+        /// </summary>
+        public void ValidateSEERootDirectoryElement(string seeRoot, SEERootDirElementEnum element)
+        {
+            if (string.IsNullOrWhiteSpace(seeRoot) || !Directory.Exists(seeRoot))
+            {
+                throw new DirectoryNotFoundException("SEERoot folder not found: " + seeRoot);
+            }
+
+            var missing = RootFolders.Where(folder => !Directory.Exists(Path.Combine(seeRoot, folder))).ToArray();
+            if (missing.Length > 0)
+            {
+                throw new DirectoryNotFoundException("SEERoot lacks the folders: " + string.Join(", ", missing));
+            }
+        }
+    }
+}

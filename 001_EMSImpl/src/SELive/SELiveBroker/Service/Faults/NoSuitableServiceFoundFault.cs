@@ -1,0 +1,9 @@
+using System.Runtime.Serialization;
+
+namespace SELive.SELiveBroker.Service.Faults
+{
+    [DataContract]
+    public class NoSuitableServiceFoundFault
+    {
+    }
+}

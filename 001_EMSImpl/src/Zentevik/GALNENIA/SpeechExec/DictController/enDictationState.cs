@@ -1,0 +1,9 @@
+namespace Zentevik.GALNENIA.SpeechExec.DictController
+{
+    public enum enDictationState
+    {
+        Finished,
+        Done,
+        Failed,
+    }
+}
