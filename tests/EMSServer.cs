@@ -143,6 +143,13 @@ namespace Security.Tests
         {
             _Host.Abort();
             Web.Dispose();
+            try
+            {
+                Directory.Delete(Root, true);
+            }
+            catch (IOException)
+            {
+            }
         }
     }
 }
