@@ -1,13 +1,12 @@
 using System;
-using System.Configuration;
 
 namespace Zentevik.GALNENIA.SpeechExec.Enterprise.LicenseClient
 {
     /// <summary>
-    /// How long a license request may take: the LicenseServerTimeoutSeconds setting, else 10 seconds.
+    /// How long a request to the license server may take.
     /// </summary>
     public class TaskTimeoutProvider
     {
-        public TimeSpan Timeout => TimeSpan.FromSeconds(int.TryParse(ConfigurationManager.AppSettings["LicenseServerTimeoutSeconds"], out var seconds) ? seconds : 10);
+        public TimeSpan Timeout => TimeSpan.FromSeconds(10);
     }
 }
