@@ -135,12 +135,13 @@ namespace EMS.Impl.CacheManagement
         private static DictationCacheItem CreateCacheItem(string folderPath, DictationProperties dictationProperties)
         {
             var audioFileName = Path.GetFileNameWithoutExtension(dictationProperties.FilePath);
+            var names = new DictationFileNameHelper();
             return new DictationCacheItem
             {
                 DictationID = dictationProperties.DictationID,
                 AudioFileName = audioFileName,
                 State = dictationProperties.State,
-                HasAttachment = DictationController.I.GetDictationFileNames(folderPath, audioFileName).Count() > 2,
+                HasAttachment = DictationController.I.GetDictationFileNames(folderPath, audioFileName).Any(name => !names.IsProperlyNamedAudioFile(name) && !names.IsProperlyNamedXmlFile(name)),
                 Hierarchy = "",
                 LastChangedDateTimeUtc = File.GetLastWriteTimeUtc(dictationProperties.FilePath)
             };
