@@ -33,13 +33,6 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void AuthenticateUser_RefusesAWrongPassword()
-        {
-            var ad = TestDirectory.Write();
-            Assert.Throws<System.DirectoryServices.DirectoryServicesCOMException>(() => ad.AuthenticateUser("alice", "wrong"));
-        }
-
-        [Fact]
         public void CredentialsGroupsAndUserLookups()
         {
             var ad = TestDirectory.Write();

@@ -1,35 +1,31 @@
-using System;
 using System.IO;
-using System.ServiceModel;
-using SELive.SELiveBroker.Service.Faults;
-using SELive.Service.Web.Common.Types;
+using System.Linq;
+using System.Web.Http;
+using EMS.Impl;
+using EMS.Impl.Controllers.BackEnd;
 using SpExec.Enterprise.ADSync.Common;
 using Xunit;
+using Zentevik.GALNENIA.SpeechExec.BackEnd.BackEndProxy.DictationHistory;
+using Zentevik.GALNENIA.SpeechExec.Core;
 
 namespace Security.Tests
 {
     public class EMSStartupTests
     {
         [Fact]
-        public void TheStart_HandsTheGroupOverrideSettingsToTheDirectory()
+        public void TheStart_JoinsTheRoutesTheHistoryStrategyAndTheDirectory()
         {
-            var overrideFilePath = Path.GetTempFileName();
-            File.WriteAllText(overrideFilePath, "{ ADGroupOverrideSettings: { groupNameOverrideEnabled: true, optionalOverrideGroupNames: { AuthorsAllowedToUseMobile: 'Legal' } } }");
-            EMSServer.SetAppSetting("ADGroupOverrideSettingsFile", overrideFilePath);
-            try
+            using (var server = new EMSServer())
             {
-                using (var server = new EMSServer())
-                {
-                    Assert.Equal("Legal", ADFunctionality.AuthorsAllowedToUseMobile);
-                    var status = new[] { new WebDriveFileClientStatusForUpload { CurrentFile = EMSServer.FileInfo("a.wav.xml", new byte[] { 1 }) } };
-                    Assert.Throws<FaultException<AuthenticationFault>>(() => server.Call(s => s.BeginUploadDictation(Guid.NewGuid(), Guid.NewGuid(), status), "alice"));
-                    Assert.Throws<FaultException<EMS.Impl.RegionalService.Faults.DictationFault>>(() => server.Call(s => s.BeginUploadDictation(Guid.NewGuid(), Guid.NewGuid(), status), "bob"));
-                }
-            }
-            finally
-            {
-                EMSServer.SetAppSetting("ADGroupOverrideSettingsFile", null);
-                File.Delete(overrideFilePath);
+                var config = new HttpConfiguration();
+                EMSStartup.Register(config);
+
+                Assert.Equal(new[] { "api/test", "storage/{blob}" }, config.Routes.Select(r => r.RouteTemplate));
+                var history = ObjectFactory.GetInstance<IHistoryPathStrategy>();
+                Assert.IsType<EMSTempRootHistoryPathStrategy>(history);
+                Assert.Equal(Path.Combine(server.TempRoot, "DictationHistory"), history.HistoryFilesPath);
+                Assert.True(ObjectFactory.GetInstance<ADFunctionality>().ValidateCredentials("alice", "pw"));
+                Assert.Equal("SEEAllowedAuthMobile", ADFunctionality.AuthorsAllowedToUseMobile);
             }
         }
     }

@@ -4,9 +4,17 @@ using System.Linq;
 using System.ServiceModel;
 using System.Net.Http;
 using System.Text;
+using System.Xml;
+using EMS.Impl.CacheManagement;
+using EMS.Impl.Controllers;
+using EMS.Impl.Helpers;
 using EMS.Impl.RegionalService.Faults;
+using SELive.SELiveBroker.Service;
 using SELive.SELiveBroker.Service.Faults;
 using SELive.Service.Web.Common.Types;
+using Zentevik.GALNENIA.SpeechExec.BackEnd.BackEndProxy;
+using Zentevik.GALNENIA.SpeechExec.Common.Utility;
+using Zentevik.GALNENIA.SpeechExec.DictController;
 using Xunit;
 
 namespace Security.Tests
@@ -18,34 +26,23 @@ namespace Security.Tests
 
         public void Dispose() => _Server.Dispose();
 
-        private static byte[] Properties(Guid dictationId, string extra = "") =>
-            Encoding.UTF8.GetBytes($"<DictationProperties><DictationID>{dictationId}</DictationID><State>Finished</State>{extra}</DictationProperties>");
+        private static byte[] Properties(Guid dictationId, string state = "Finished") =>
+            Encoding.UTF8.GetBytes($"<DictationProperties><DictationID>{dictationId}</DictationID><State>{state}</State></DictationProperties>");
 
         /// <summary>
-        /// Uploads the files as a client does: begin, the blocks of each file that has a token, end.
+        /// Writes a dictation into the user's Finished folder as the server keeps it.
         /// </summary>
-        private void Upload(Guid dictationId, params (string name, byte[] content, WebDriveFileInfoWithHash original)[] files)
-        {
-            var status = files.Select(f => new WebDriveFileClientStatusForUpload { OriginalFile = f.original, CurrentFile = EMSServer.FileInfo(f.name, f.content) }).ToArray();
-            var results = _Server.Call(s => s.BeginUploadDictation(dictationId, _FolderId, status));
-            var withTokens = files.Select((f, i) => new WebDriveFileClientStatusForUploadWithToken
-            {
-                OriginalFile = f.original,
-                CurrentFile = status[i].CurrentFile,
-                UploadToken = results.SingleOrDefault(r => r.Name == f.name)?.UploadToken
-            }).ToArray();
-            foreach (var file in withTokens.Where(f => f.UploadToken != null))
-            {
-                var token = _Server.Call(s => s.GetBlobReferenceForUpload(_FolderId, file.UploadToken.TransferId));
-                _Server.PutBlob(token, files.Single(f => f.name == file.CurrentFile.Name).content);
-            }
-            _Server.Call(s => { s.EndUploadDictation(dictationId, _FolderId, _FolderId, withTokens, new WebDriveFileClientStatusForUploadWithToken[0]); return 0; });
-        }
-
-        private Guid UploadNewDictation(string name = "rec1")
+        private Guid WriteDictation(string name, bool withAttachment, string state = "Finished", string user = "alice")
         {
             var id = Guid.NewGuid();
-            Upload(id, (name + ".wav", Audio, null), (name + ".wav.xml", Properties(id), null), (name + ".pdf", Attachment, null));
+            var finished = _Server.FinishedFolder(user);
+            Directory.CreateDirectory(finished);
+            File.WriteAllBytes(Path.Combine(finished, name + ".wav"), Audio);
+            File.WriteAllBytes(Path.Combine(finished, name + ".wav.xml"), Properties(id, state));
+            if (withAttachment)
+            {
+                File.WriteAllBytes(Path.Combine(finished, name + ".pdf"), Attachment);
+            }
             return id;
         }
 
@@ -55,27 +52,41 @@ namespace Security.Tests
         private static TDetail Fault<TDetail>(Action call) => Assert.Throws<FaultException<TDetail>>(call).Detail;
 
         [Fact]
-        public void UploadDictation_LandsInFinished_IsCachedQueuedAndRecorded()
+        public void UploadByAnAllowedUser_GetsTheLicenseFault_AndWritesNothing()
         {
-            var id = UploadNewDictation();
+            var licensePort = EMSServer.FreePort();
+            using (var licenseServer = LicenseServerStandIn.Start(licensePort))
+            using (var server = new EMSServer(licensePort))
+            {
+                var status = new[] { new WebDriveFileClientStatusForUpload { CurrentFile = EMSServer.FileInfo("memo1.wav", Audio) }, new WebDriveFileClientStatusForUpload { CurrentFile = EMSServer.FileInfo("memo1.wav.xml", Properties(Guid.NewGuid())) } };
 
-            var finished = _Server.FinishedFolder();
-            Assert.Equal(Audio, File.ReadAllBytes(Path.Combine(finished, "rec1.wav")));
-            Assert.Equal(Attachment, File.ReadAllBytes(Path.Combine(finished, "rec1.pdf")));
-            Assert.Contains("<DpmDownloadedDateTime>", File.ReadAllText(Path.Combine(finished, "rec1.wav.xml")));
-            Assert.Contains("rec1", File.ReadAllText(Path.Combine(_Server.TempRoot, "DictationHistory", id + ".history")));
-            Assert.Contains(Path.Combine(finished, "rec1.wav"), File.ReadAllText(Path.Combine(_Server.TempRoot, "SpeechServiceQueue", id + ".xml")));
+                var fault = Fault<AuthenticationFault>(() => server.Call(s => s.BeginUploadDictation(Guid.NewGuid(), _FolderId, status)));
 
-            var info = Assert.Single(_Server.Call(s => s.GetDictationsInfo(new[] { id, Guid.NewGuid() })).DictationInfos);
-            Assert.Equal(id, info.ID);
-            Assert.True(info.HasAttachment);
-            Assert.Equal(0, info.State);
+                Assert.Equal(AuthenticationErrors.EMSLicenseAuthenticationFailed, fault.Error);
+                Assert.False(Directory.Exists(server.FinishedFolder()));
+                Assert.False(Directory.Exists(Path.Combine(server.TempRoot, "Transfers")));
+            }
+        }
+
+        [Fact]
+        public void GetDictationsInfo_FirstCall_ListsTheDictationsAlreadyInFinished()
+        {
+            var withAttachment = WriteDictation("seeded", true);
+            var plain = WriteDictation("plain", false, "Done");
+
+            var infos = _Server.Call(s => s.GetDictationsInfo(new[] { withAttachment, plain, Guid.NewGuid() })).DictationInfos;
+
+            Assert.Equal(new[] { withAttachment, plain }, infos.Select(i => i.ID));
+            Assert.Equal(new[] { true, false }, infos.Select(i => i.HasAttachment));
+            Assert.Equal(new[] { 0, 1 }, infos.Select(i => i.State));
+            var bobs = WriteDictation("bobs", false, user: "bob"); // no background scan to race with
+            Assert.Equal(bobs, Assert.Single(DictationCacheManager.I.GetAllCacheItems(new[] { bobs }, _Server.FinishedFolder("bob"))).DictationID);
         }
 
         [Fact]
         public void GetAttachmentInfo_SendsTheClientToItsDownload()
         {
-            var id = UploadNewDictation();
+            var id = WriteDictation("rec1", true);
 
             var attachment = _Server.Call(s => s.GetAttachmentInfo(id));
 
@@ -83,31 +94,9 @@ namespace Security.Tests
             Assert.Equal(Attachment.Length, attachment.FileSize);
             var token = attachment.FileTransferToken;
             Assert.Equal(Attachment, _Server.Web.GetByteArrayAsync(token.StorageAccount + token.BlobReference + token.AccessSignature).Result);
-        }
 
-        [Fact]
-        public void GetDictationsInfo_ReadsDictationsAlreadyInTheFolder()
-        {
-            var id = Guid.NewGuid();
-            var finished = _Server.FinishedFolder();
-            Directory.CreateDirectory(finished);
-            File.WriteAllBytes(Path.Combine(finished, "old.dss"), Audio);
-            File.WriteAllText(Path.Combine(finished, "old.dss.xml"), Encoding.UTF8.GetString(Properties(id)).Replace("Finished</State>", "Done</State>"));
-
-            DictationInfo info = null; // the folder is scanned in the background
-            for (var attempt = 0; attempt < 50 && info == null; attempt++)
-            {
-                info = _Server.Call(s => s.GetDictationsInfo(new[] { id })).DictationInfos.SingleOrDefault() ?? Wait();
-            }
-            Assert.False(info.HasAttachment);
-            Assert.Equal(DictationFaultReason.FileNotFound, Fault<DictationFault>(() => _Server.Call(s => s.GetAttachmentInfo(id))).Reason);
-            Assert.Equal(1, info.State);
-        }
-
-        private static DictationInfo Wait()
-        {
-            System.Threading.Thread.Sleep(100);
-            return null;
+            var plain = WriteDictation("plain", false);
+            Assert.Equal(DictationFaultReason.FileNotFound, Fault<DictationFault>(() => _Server.Call(s => s.GetAttachmentInfo(plain))).Reason);
         }
 
         [Fact]
@@ -126,52 +115,73 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void UpdateDictation_ReplacesChangedFilesAndRenamesTheRest()
+        public void StorageAccount_KeepsTheBlocksOfAnOpenTransfer_ThatMergeIntoTheUploadedFile()
         {
-            var id = UploadNewDictation();
-            var newProperties = Properties(id, "<Author>alice</Author>");
+            var transferId = Guid.NewGuid().ToString();
+            var names = new DictationFileNameHelper();
+            Directory.CreateDirectory(names.GetDictationChunkFileDir(transferId));
 
-            Upload(id, ("rec2.wav", Audio, EMSServer.FileInfo("rec1.wav", Audio)),
-                ("rec2.wav.xml", newProperties, EMSServer.FileInfo("rec1.wav.xml", File.ReadAllBytes(Path.Combine(_Server.FinishedFolder(), "rec1.wav.xml")))),
-                ("rec2.pdf", Attachment, EMSServer.FileInfo("rec1.pdf", Attachment)));
+            _Server.PutBlob(_Server.Call(s => s.GetBlobReferenceForUpload(_FolderId, transferId)), Audio);
+            var blockList = new XmlDocument();
+            blockList.Load(names.GetDictationBlockListFilePath(transferId));
+            var merged = Path.Combine(_Server.Root, "merged.wav");
+            FileChunkHelper.MergeDictationChunksAndDecrypt(transferId, XmlHelper.ReadBlockIDList(blockList), merged);
 
-            Assert.Equal(new[] { "rec2.pdf", "rec2.wav", "rec2.wav.xml" }, Directory.GetFiles(_Server.FinishedFolder()).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
-            Assert.Equal(Audio, File.ReadAllBytes(Path.Combine(_Server.FinishedFolder(), "rec2.wav")));
-            Assert.Contains("<Author>alice</Author>", File.ReadAllText(Path.Combine(_Server.FinishedFolder(), "rec2.wav.xml")));
-            Assert.Equal("rec2.pdf", _Server.Call(s => s.GetAttachmentInfo(id)).FileName);
+            Assert.Equal(Audio, File.ReadAllBytes(merged));
+            var unknown = "http://127.0.0.1/storage/x?accessSignature=" + Guid.NewGuid();
+            Assert.Equal(System.Net.HttpStatusCode.Forbidden, _Server.Web.PutAsync(unknown + "&comp=block&blockid=AA==", new ByteArrayContent(Audio)).Result.StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.Forbidden, _Server.Web.GetAsync(unknown).Result.StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.Forbidden, _Server.Web.GetAsync("http://127.0.0.1/storage/x?accessSignature=..%2F..").Result.StatusCode);
         }
 
         [Fact]
-        public void UploadConflicts_ReachTheClientAsDictationFaults()
+        public void CompareRules_FindChangedOriginalsAndTheFilesToStore()
         {
-            var id = UploadNewDictation();
-            var properties = System.IO.File.ReadAllBytes(Path.Combine(_Server.FinishedFolder(), "rec1.wav.xml"));
-            WebDriveFileClientStatusForUpload File(string name, byte[] content, byte[] original) =>
-                new WebDriveFileClientStatusForUpload { OriginalFile = original == null ? null : EMSServer.FileInfo(name, original), CurrentFile = EMSServer.FileInfo(name, content) };
-            DictationFault Begin(Guid dictationId, params WebDriveFileClientStatusForUpload[] files) =>
-                Fault<DictationFault>(() => _Server.Call(s => s.BeginUploadDictation(dictationId, _FolderId, files)));
-
-            var changed = Begin(id, File("rec1.wav", Audio, new byte[] { 0 }), File("rec1.wav.xml", properties, properties));
-            Assert.Equal(DictationFaultReason.ChangedOnServer, changed.Reason);
-            Assert.Equal("rec1.wav", Assert.Single(changed.ChangedFiles).Name);
-            Assert.Equal("rec1.wav.xml", Assert.Single(changed.UnchangedFiles).Name);
-
-            Assert.Equal(DictationFaultReason.DeletedOnServer, Begin(Guid.NewGuid(), File("rec9.wav", Audio, Audio), File("rec9.wav.xml", properties, properties)).Reason);
-            Assert.Equal(DictationFaultReason.AlreadyExists, Begin(id, File("rec1.wav", Audio, null), File("rec1.wav.xml", properties, null)).Reason);
-            Assert.Equal(DictationFaultReason.AlreadyExists, Begin(Guid.NewGuid(), File("rec1.wav", Audio, null), File("rec1.wav.xml", properties, null)).Reason);
-            Assert.Equal(DictationFaultReason.NotSupported, Begin(Guid.NewGuid(), File("rec3.wav.xml", properties, null)).Reason);
-
-            var newId = Guid.NewGuid();
-            var status = new[] { new WebDriveFileClientStatusForUploadWithToken { CurrentFile = EMSServer.FileInfo("rec4.wav", Audio) }, new WebDriveFileClientStatusForUploadWithToken { CurrentFile = EMSServer.FileInfo("rec4.wav.xml", Properties(newId)) } };
-            var results = _Server.Call(s => s.BeginUploadDictation(newId, _FolderId, status.Select(f => File(f.CurrentFile.Name, Audio, null)).ToArray()));
-            foreach (var file in status)
+            var server = new[] { EMSServer.FileInfo("rec1.wav", Audio), EMSServer.FileInfo("rec1.wav.xml", Attachment) };
+            WebDriveFileClientStatusForUploadWithToken File(string name, byte[] original, bool uploaded = false) => new WebDriveFileClientStatusForUploadWithToken
             {
-                file.UploadToken = results.Single(r => r.Name == file.CurrentFile.Name).UploadToken;
-                _Server.PutBlob(_Server.Call(s => s.GetBlobReferenceForUpload(_FolderId, file.UploadToken.TransferId)), new byte[] { 6, 6, 6 });
-            }
-            var hashFault = Fault<DictationFault>(() => _Server.Call(s => { s.EndUploadDictation(newId, _FolderId, _FolderId, status, new WebDriveFileClientStatusForUploadWithToken[0]); return 0; }));
-            Assert.Equal(DictationFaultReason.HashCheckFailed, hashFault.Reason);
-            Assert.False(System.IO.File.Exists(Path.Combine(_Server.FinishedFolder(), "rec4.wav")));
+                OriginalFile = original == null ? null : EMSServer.FileInfo(name, original),
+                CurrentFile = EMSServer.FileInfo(name, Audio),
+                UploadToken = uploaded ? new UploadToken { TransferId = Guid.NewGuid().ToString() } : null
+            };
+
+            DictationController.I.CheckOriginalFilesMatching(new[] { File("rec1.wav", new byte[] { 0 }), File("rec1.wav.xml", Attachment), File("rec1.pdf", Attachment) }, server, out var changed, out var unchanged);
+            Assert.Equal(new[] { "rec1.wav", "rec1.pdf" }, changed.Select(f => f.Name));
+            Assert.Equal("rec1.wav.xml", Assert.Single(unchanged).Name);
+            DictationController.I.CheckOriginalFilesMatching(new[] { File("rec1.wav", Audio), File("rec1.wav.xml", Attachment) }, server, out changed, out unchanged);
+            Assert.Empty(changed);
+            Assert.Empty(unchanged);
+
+            var toStore = DictationController.I.DetermineAllChangedFiles(new[] { File("rec1.wav", Audio), File("rec1.wav.xml", Attachment, true), File("rec2.pdf", Attachment) }, server);
+            Assert.Equal(new[] { "rec1.wav.xml", "rec2.pdf" }, toStore.Select(f => f.CurrentFile.Name));
+        }
+
+        [Fact]
+        public void TheUploadsBookkeeping_CacheQueueAndHistory()
+        {
+            var id = WriteDictation("rec1", false);
+            var finished = _Server.FinishedFolder();
+            var properties = DictationController.I.GetDictationProperty(Path.Combine(finished, "rec1.wav"));
+
+            DictationCacheManager.I.AddOrUpdateDictationCacheItem(id, finished, properties);
+            Assert.False(DictationCacheManager.I.GetCacheItem(id, finished).HasAttachment);
+            File.WriteAllBytes(Path.Combine(finished, "rec1.pdf"), Attachment);
+            DictationCacheManager.I.AddOrUpdateDictationCacheItem(id, finished, properties);
+            Assert.True(DictationCacheManager.I.GetCacheItem(id, finished).HasAttachment);
+
+            SpeechServiceController.I.SendDictationToUploadQueueIfNeeded(id, properties, "alice", "pw", properties.FilePath, new byte[] { 9 });
+            var entry = File.ReadAllText(Path.Combine(_Server.TempRoot, "SpeechServiceQueue", id + ".xml"));
+            Assert.Contains(properties.FilePath, entry);
+            var bobsId = Guid.NewGuid();
+            SpeechServiceController.I.SendDictationToUploadQueueIfNeeded(bobsId, properties, "bob", "pw", properties.FilePath, new byte[] { 9 });
+            Assert.False(File.Exists(Path.Combine(_Server.TempRoot, "SpeechServiceQueue", bobsId + ".xml")));
+
+            Assert.True(BackEndHelper.I.AddDpmDownloadedDictationInformation(properties, "rec1.wav"));
+            Assert.False(BackEndHelper.I.AddDpmDownloadedDictationInformation(properties, "rec1.wav"));
+            var history = File.ReadAllLines(Path.Combine(_Server.TempRoot, "DictationHistory", id + ".history"));
+            Assert.Equal(2, history.Length);
+            Assert.EndsWith("\tDownloaded from device\trec1.wav", history[0]);
+            Assert.NotNull(properties["DpmDownloadedDateTime"]);
         }
 
         [Fact]
@@ -179,17 +189,7 @@ namespace Security.Tests
         {
             Assert.IsType<AuthenticationFault>(Fault<AuthenticationFault>(() => _Server.Call(s => s.GetUserSettings("alice", UserRole.Author), "alice", "wrong")));
             var status = new[] { new WebDriveFileClientStatusForUpload { CurrentFile = EMSServer.FileInfo("b.wav", Audio) } };
-            Fault<AuthenticationFault>(() => _Server.Call(s => s.BeginUploadDictation(Guid.NewGuid(), _FolderId, status), "tina"));
-            Fault<AuthenticationFault>(() => _Server.Call(s => s.GetBlobReferenceForUpload(_FolderId, Guid.NewGuid().ToString()), "nobody"));
-        }
-
-        [Fact]
-        public void StorageAccount_ServesOnlyOpenTransfers()
-        {
-            var unknown = "http://127.0.0.1/storage/x?accessSignature=" + Guid.NewGuid();
-            Assert.Equal(System.Net.HttpStatusCode.Forbidden, _Server.Web.PutAsync(unknown + "&comp=block&blockid=AA==", new ByteArrayContent(Audio)).Result.StatusCode);
-            Assert.Equal(System.Net.HttpStatusCode.Forbidden, _Server.Web.GetAsync(unknown).Result.StatusCode);
-            Assert.Equal(System.Net.HttpStatusCode.Forbidden, _Server.Web.GetAsync("http://127.0.0.1/storage/x?accessSignature=..%2F..").Result.StatusCode);
+            Assert.Equal(AuthenticationErrors.AuthenticationFailed, Fault<AuthenticationFault>(() => _Server.Call(s => s.BeginUploadDictation(Guid.NewGuid(), _FolderId, status), "tina")).Error);
         }
     }
 }

@@ -1,11 +1,8 @@
 using System;
-using System.Configuration;
-using System.IO;
 using System.Web.Http;
 using EMS.Impl.Controllers.BackEnd;
 using EMS.Impl.Helpers;
 using Enterprise.ServiceCommon.Data;
-using Newtonsoft.Json;
 using SpExec.Enterprise.ADSync.Common;
 using Zentevik.GALNENIA.SpeechExec.BackEnd.BackEndProxy.DictationHistory;
 using Zentevik.GALNENIA.SpeechExec.Core;
@@ -26,10 +23,8 @@ namespace EMS.Impl
 
             ObjectFactory.Register<IHistoryPathStrategy>(new EMSTempRootHistoryPathStrategy());
 
-            // The AD group names: the defaults, unless the settings name a file of overrides (JSON, an ADGroupOverride).
-            var overrideFilePath = ConfigurationManager.AppSettings["ADGroupOverrideSettingsFile"];
-            var groupOverride = string.IsNullOrEmpty(overrideFilePath) ? null : JsonConvert.DeserializeObject<ADGroupOverride>(File.ReadAllText(overrideFilePath));
-            ObjectFactory.Register(new ADFunctionality(groupOverride?.ADGroupOverrideSettings));
+            // The AD group names: the defaults.
+            ObjectFactory.Register(new ADFunctionality(null));
         }
     }
 }

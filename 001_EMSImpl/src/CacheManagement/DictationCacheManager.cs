@@ -44,10 +44,16 @@ namespace EMS.Impl.CacheManagement
         }
 
         /// <summary>
-        /// The cached dictations among the given ones, from whichever of the folders holds them.
+        /// The cached dictations among the given ones, from whichever of the folders holds them; a
+        /// folder not cached yet is scanned first.
         /// </summary>
         public IEnumerable<DictationCacheItem> GetAllCacheItems(Guid[] dictationIds, params string[] folderPaths)
         {
+            foreach (var folderPath in folderPaths.Where(f => !IsCacheExistsForFolder(f)))
+            {
+                AddDictationsToCache(folderPath);
+            }
+
             lock (_Folders)
             {
                 var folders = folderPaths.Select(GetFolderKey).Where(_Folders.ContainsKey).Select(key => _Folders[key]).ToList();

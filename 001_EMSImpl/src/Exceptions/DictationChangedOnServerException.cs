@@ -4,8 +4,8 @@ using SELive.Service.Web.Common.Types;
 namespace EMS.Impl.Exceptions
 {
     /// <summary>
-    /// The client's original files no longer match the server's: ChangedFiles changed or went away
-    /// on the server (or are server files the client does not know), UnchangedFiles still match.
+    /// The client's original files no longer match the server's: ChangedFiles are the client's
+    /// originals that changed or went away on the server, UnchangedFiles those that still match.
     /// </summary>
     public class DictationChangedOnServerException : Exception
     {

@@ -7,7 +7,9 @@ using System.Text;
 using EMS.Impl.Exceptions;
 using SpExec.Enterprise.ADSync.Common;
 using Zentevik.GALNENIA.SpeechExec;
+using Zentevik.GALNENIA.SpeechExec.Common.SystemSettings.Enterprise;
 using Zentevik.GALNENIA.SpeechExec.Core;
+using Zentevik.GALNENIA.SpeechExec.Enterprise.LicenseClient;
 
 namespace EMS.Impl.Helpers
 {
@@ -40,7 +42,8 @@ namespace EMS.Impl.Helpers
         }
 
         /// <summary>
-        /// Only the authors allowed to use mobile may upload.
+        /// Only the authors allowed to use mobile may upload, and only while the EMS license server
+        /// grants the mobile service its license.
         /// </summary>
         public void CheckValidityOfConnectedDevice()
         {
@@ -50,6 +53,17 @@ namespace EMS.Impl.Helpers
             if (emsUsers == null || !emsUsers.ValidUsers.Any(u => string.Equals(u.LoginName, UserName, StringComparison.OrdinalIgnoreCase)))
             {
                 throw new UserValidationException(UserValidationErrorReason.NotAllowedToUseMobile);
+            }
+
+            try
+            {
+                var settings = new ReadOnlyRepositorySettings(ObjectFactory.GetInstance<ConfigurationHelper>().SEERoot);
+                new MobileServiceLicenseClient(settings.EMSLicenseServerAddress, settings.EMSLicenseServerPort, new TaskTimeoutProvider()).GetEMSLicenseInfo();
+            }
+            catch (Exception ex)
+            {
+                Trace.LogError("The EMS license server did not grant the license", ex);
+                throw new UserValidationException(UserValidationErrorReason.FailedToAuthenticateAtEMSLicenserServer);
             }
         }
 
