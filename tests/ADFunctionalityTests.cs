@@ -87,17 +87,19 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void CreateGroupsAndUsers_FillsTheRootsAndReportsFailures()
+        public void CreateGroupsAndUsers_FillsTheRootsAndReportsFailures_LeavingCollidingEntriesAlone()
         {
-            var ad = TestDirectory.Write(TestDirectory.Standard + TestDirectory.Users + "<User Name='Taken'/><Group Name='Busy'/>");
-            var authors = new Dictionary<string, List<string>> { ["Finance"] = new List<string> { "fred", "alice", "Busy" }, ["Taken"] = new List<string> { "gina" } };
+            var ad = TestDirectory.Write();
+            var authors = new Dictionary<string, List<string>> { ["Finance"] = new List<string> { "fred", "alice", "Legal" }, ["admin"] = new List<string> { "gina" } };
             var transcriptionists = new Dictionary<string, List<string>> { ["Typing"] = new List<string> { "tom" } };
 
             ad.CreateGroupsAndUsers(new[] { authors, transcriptionists }, out var groupsFailed, out var usersFailed);
 
-            Assert.Equal(new[] { "Taken" }, groupsFailed);
-            Assert.Equal(new[] { "Busy" }, usersFailed);
+            Assert.Equal(new[] { "admin" }, groupsFailed);
+            Assert.Equal(new[] { "Legal" }, usersFailed);
+            Assert.Equal(ADUserRole.SystemAdministrator, ad.AuthenticateUser("admin", "pw").Role);
             var authorGroups = ad.GetGroupsWithUsers(true, new Dictionary<string, string>());
+            Assert.True(authorGroups.ContainsKey("Legal"));
             Assert.Equal(new[] { "alice", "fred" }, authorGroups["Finance"].Select(u => u.Name).OrderBy(n => n));
             Assert.Equal(new[] { "tina", "tom" }, ad.GetGroupsWithUsers(false, new Dictionary<string, string>())["Typing"].Select(u => u.Name));
             Assert.True(ad.ValidateCredentials("fred", ""));

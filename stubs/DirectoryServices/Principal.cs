@@ -18,7 +18,10 @@ namespace System.DirectoryServices.AccountManagement
         {
             Name = (string)entry.Attribute("Cn") ?? SamAccountName;
             DisplayName = (string)entry.Attribute("DisplayName");
+            _Persisted = true;
         }
+
+        private bool _Persisted;
 
         internal PrincipalContext Context { get; }
         public string SamAccountName { get; }
@@ -31,11 +34,12 @@ namespace System.DirectoryServices.AccountManagement
             entry.Name == "User" ? (Principal)new UserPrincipal(context, entry) : new GroupPrincipal(context, entry);
 
         /// <summary>
-        /// The groups this principal is a direct member of.
+        /// The groups this principal is a direct member of; a member's name resolves as in a
+        /// group's Members, by account name, else by common name.
         /// </summary>
         public IEnumerable<Principal> GetGroups() =>
             DirectoryStore.Read(root => root.Elements("Group")
-                .Where(g => g.Elements("Member").Any(m => DirectoryStore.IsNamed(m, SamAccountName)))
+                .Where(g => g.Elements("Member").Any(m => DirectoryStore.Find(root, (string)m.Attribute("Name")) is XElement e && e.Name == Kind && DirectoryStore.IsNamed(e, SamAccountName)))
                 .Select(g => FromEntry(Context, g)).ToList());
 
         public bool IsMemberOf(GroupPrincipal group) => GetGroups().Any(g => string.Equals(g.SamAccountName, group.SamAccountName, StringComparison.OrdinalIgnoreCase));
@@ -55,15 +59,22 @@ namespace System.DirectoryServices.AccountManagement
                 root.Add(entry);
             }
             WriteTo(entry);
+            _Persisted = true;
         });
 
         internal abstract void WriteTo(XElement entry);
 
         /// <summary>
-        /// Removes the entry and every membership naming it.
+        /// Removes the entry and every membership naming it; a principal that was never saved
+        /// cannot be deleted.
         /// </summary>
         public void Delete() => DirectoryStore.Update(root =>
         {
+            if (!_Persisted)
+            {
+                throw new InvalidOperationException("The principal " + SamAccountName + " was never saved, so it cannot be deleted.");
+            }
+
             root.Elements().Where(e => e.Name == Kind && DirectoryStore.IsNamed(e, SamAccountName)).Remove();
             root.Elements("Group").Elements("Member").Where(m => DirectoryStore.IsNamed(m, SamAccountName)).Remove();
         });
