@@ -31,10 +31,7 @@ namespace EMS.Impl.CacheManagement
 
         public DictationCacheItem GetCacheItem(Guid dictationId, string folderPath)
         {
-            if (!IsCacheExistsForFolder(folderPath))
-            {
-                AddDictationsToCache(folderPath);
-            }
+            AddDictationsToCacheIfMissing(folderPath);
 
             lock (_Folders)
             {
@@ -49,14 +46,14 @@ namespace EMS.Impl.CacheManagement
         /// </summary>
         public IEnumerable<DictationCacheItem> GetAllCacheItems(Guid[] dictationIds, params string[] folderPaths)
         {
-            foreach (var folderPath in folderPaths.Where(f => !IsCacheExistsForFolder(f)))
+            foreach (var folderPath in folderPaths)
             {
-                AddDictationsToCache(folderPath);
+                AddDictationsToCacheIfMissing(folderPath);
             }
 
             lock (_Folders)
             {
-                var folders = folderPaths.Select(GetFolderKey).Where(_Folders.ContainsKey).Select(key => _Folders[key]).ToList();
+                var folders = folderPaths.Select(folderPath => _Folders[GetFolderKey(folderPath)]).ToList();
                 return dictationIds.Select(id => folders.Select(f => f.DictationCacheItems.TryGetValue(id, out var item) ? item : null).FirstOrDefault(item => item != null))
                     .Where(item => item != null).ToList();
             }
@@ -104,6 +101,14 @@ namespace EMS.Impl.CacheManagement
                 folder = _Folders[folderKey] = new FolderCacheItem();
             }
             return folder;
+        }
+
+        private void AddDictationsToCacheIfMissing(string folderPath)
+        {
+            if (!IsCacheExistsForFolder(folderPath))
+            {
+                AddDictationsToCache(folderPath);
+            }
         }
 
         private void AddDictationsToCache(string folderPath)

@@ -1,6 +1,8 @@
 using System.IO;
 using System.Linq;
+using EMS.Impl.Helpers;
 using SEEConfigServiceForIIS.Enums;
+using Zentevik.GALNENIA.SpeechExec.Core;
 
 namespace SEEConfigServiceForIIS.Helpers
 {
@@ -13,7 +15,7 @@ namespace SEEConfigServiceForIIS.Helpers
         /// </summary>
         public void ValidateSEERootDirectoryElement(string seeRoot, SEERootDirElementEnum element)
         {
-            if (string.IsNullOrWhiteSpace(seeRoot) || !Directory.Exists(seeRoot))
+            if (!ObjectFactory.GetInstance<ConfigurationHelper>().ValidateSEERoot(seeRoot))
             {
                 throw new DirectoryNotFoundException("SEERoot folder not found: " + seeRoot);
             }
