@@ -41,7 +41,9 @@ namespace Security.Tests
             Assert.False(ad.ValidateCredentials("alice", "wrong"));
             Assert.False(ad.ValidateCredentials("nobody", "pw"));
             Assert.Equal(new[] { "SEEAllowedAuthMobile", "Sales" }, ad.GetGroupsContainingUser("alice", "pw").OrderBy(g => g, System.StringComparer.Ordinal));
-            Assert.Equal("Alice", ad.GetUser("alice").GivenName);
+            var alice = ad.GetUser("alice");
+            Assert.Equal("Alice", alice.GivenName);
+            Assert.Contains(alice.GetGroups(), g => g.Name == "Sales");
             Assert.Null(ad.GetUser("nobody"));
 
             var names = ad.GetUsersDisplayName(new[] { "alice", "bob", "nobody" });
@@ -103,6 +105,14 @@ namespace Security.Tests
             Assert.Equal(new[] { "alice", "fred" }, authorGroups["Finance"].Select(u => u.Name).OrderBy(n => n));
             Assert.Equal(new[] { "tina", "tom" }, ad.GetGroupsWithUsers(false, new Dictionary<string, string>())["Typing"].Select(u => u.Name));
             Assert.True(ad.ValidateCredentials("fred", ""));
+
+            // An existing membership counts when the parent's common name differs from its account name.
+            ad = TestDirectory.Write(TestDirectory.Standard.Replace("'SEEAllowedAuth'>", "'SEEAllowedAuth' Cn='Authors'>").Replace("'Sales'>", "'Sales' Cn='Sales Team'>") + TestDirectory.Users);
+            authors = new Dictionary<string, List<string>> { ["Sales"] = new List<string> { "alice", "fred" } };
+            ad.CreateGroupsAndUsers(new[] { authors }, out groupsFailed, out usersFailed);
+            Assert.Null(groupsFailed);
+            Assert.Null(usersFailed);
+            Assert.Equal(new[] { "alice", "fred" }, ad.GetGroupsWithUsers(true, new Dictionary<string, string>())["Sales Team"].Select(u => u.Name).OrderBy(n => n));
         }
 
         [Fact]

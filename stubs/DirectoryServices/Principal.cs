@@ -35,9 +35,10 @@ namespace System.DirectoryServices.AccountManagement
 
         /// <summary>
         /// The groups this principal is a direct member of; a member's name resolves as in a
-        /// group's Members, by account name, else by common name.
+        /// group's Members, by account name, else by common name. They are read through the
+        /// principal's context, which must not be disposed.
         /// </summary>
-        public IEnumerable<Principal> GetGroups() =>
+        public IEnumerable<Principal> GetGroups() => Context.Disposed ? throw new ObjectDisposedException(nameof(PrincipalContext)) :
             DirectoryStore.Read(root => root.Elements("Group")
                 .Where(g => g.Elements("Member").Any(m => DirectoryStore.Find(root, (string)m.Attribute("Name")) is XElement e && e.Name == Kind && DirectoryStore.IsNamed(e, SamAccountName)))
                 .Select(g => FromEntry(Context, g)).ToList());

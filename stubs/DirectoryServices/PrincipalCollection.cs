@@ -17,8 +17,15 @@ namespace System.DirectoryServices.AccountManagement
 
         internal List<string> Added { get; } = new List<string>();
 
+        /// <summary>
+        /// Adds a member; a principal that already occurs in the collection is refused.
+        /// </summary>
         public void Add(Principal principal)
         {
+            if (this.Any(p => string.Equals(p.SamAccountName, principal.SamAccountName, StringComparison.OrdinalIgnoreCase)))
+            {
+                throw new PrincipalExistsException("The principal " + principal.SamAccountName + " already occurs in the collection.");
+            }
             Added.Add(principal.SamAccountName);
         }
 

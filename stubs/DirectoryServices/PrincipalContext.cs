@@ -23,8 +23,11 @@ namespace System.DirectoryServices.AccountManagement
             }
         }
 
+        internal bool Disposed { get; private set; }
+
         public void Dispose()
         {
+            Disposed = true;
         }
     }
 }

@@ -136,27 +136,28 @@ namespace SpExec.Enterprise.ADSync.Common
 			if (groupPrincipal == null)
 			{
 				groupPrincipal = new GroupPrincipal(context, groupName);
+				var saved = false;
 				try
 				{
 					// The new group must exist in the store before it can be added as a member; if
-					// saving or adding throws, the new principal is deleted and the error
-					// rethrown.
+					// adding throws, the saved principal is deleted. Either error is rethrown.
 					groupPrincipal.Save(context);
+					saved = true;
 					// The parent is not saved here, so this membership is not persisted by this
 					// method.
 					parentGroupPrincipal.Members.Add(groupPrincipal);
 				}
 				catch
 				{
-					groupPrincipal.Delete();
+					if (saved)
+						groupPrincipal.Delete();
 					throw;
 				}
 			}
 			else
 			{
-				// Compares each parent group's Name with the parent's SamAccountName, ignoring
-				// case, so a group counts as a member only when those two values match.
-				if (!groupPrincipal.GetGroups().ToArray().Any(x => string.Compare(x.Name, parentGroupPrincipal.SamAccountName, ignoreCase: true) == 0))
+				// Compares each parent group's SamAccountName with the parent's, ignoring case.
+				if (!groupPrincipal.GetGroups().ToArray().Any(x => string.Compare(x.SamAccountName, parentGroupPrincipal.SamAccountName, ignoreCase: true) == 0))
 				{
 					parentGroupPrincipal.Members.Add(groupPrincipal);
 					groupPrincipal.Save();
@@ -175,22 +176,25 @@ namespace SpExec.Enterprise.ADSync.Common
 			{
 				// The last argument enables the account at creation.
 				userPrincipal = new UserPrincipal(context, username, password, true);
+				var saved = false;
 				try
 				{
-					// The user is saved, and so exists, before being added; if either step fails
-					// the user is deleted and the exception rethrown.
+					// The user is saved, and so exists, before being added; if adding fails the
+					// saved user is deleted. Either exception is rethrown.
 					userPrincipal.Save(context);
+					saved = true;
 					groupPrincipal.Members.Add(userPrincipal);
 				}
 				catch
 				{
-					userPrincipal.Delete();
+					if (saved)
+						userPrincipal.Delete();
 					throw;
 				}
 			}
 			else
 			{
-				if (!userPrincipal.GetGroups().ToArray().Any(x => string.Compare(x.Name, groupPrincipal.SamAccountName, ignoreCase: true) == 0))
+				if (!userPrincipal.GetGroups().ToArray().Any(x => string.Compare(x.SamAccountName, groupPrincipal.SamAccountName, ignoreCase: true) == 0))
 				{
 					groupPrincipal.Members.Add(userPrincipal);
 					userPrincipal.Save();

@@ -518,10 +518,9 @@ namespace SpExec.Enterprise.ADSync.Common
         {
             LogEnter("ADFunctionality", "GetUser");
             var coreADFunc = ObjectFactory.GetInstance<ADCoreFunctionality>();
-            using (var context = coreADFunc.CreateContext())
-            {
-                return coreADFunc.GetUser(context, username);
-            }
+            // The context stays open: the returned principal reads its groups and other
+            // properties through it.
+            return coreADFunc.GetUser(coreADFunc.CreateContext(), username);
         }
 
         /// <summary>
