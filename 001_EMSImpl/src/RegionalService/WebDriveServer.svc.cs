@@ -495,6 +495,11 @@ namespace EMS.Impl.RegionalService
                 //This code queues the temp folders for background removal; failures are only logged
                 foreach (var changedClientFile in changedClientFiles)
                 {
+                    // A file that a failed end upload did not reach may have no token and no temp folder yet.
+                    if (changedClientFile.UploadToken == null)
+                    {
+                        continue;
+                    }
                     string transferId = changedClientFile.UploadToken.TransferId;
                     BackgroundPurgeHelper.AddToQueue(dfnh.GetDictationChunkFileDir(transferId));
                 }
