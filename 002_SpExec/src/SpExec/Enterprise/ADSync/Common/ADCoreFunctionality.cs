@@ -1,12 +1,7 @@
 using Zentevik.GALNENIA.SpeechExec;
-using ManagementObjectSearcher = System.Management.ManagementObjectSearcher;
-using SelectQuery = System.Management.SelectQuery;
-using PrincipalContext = System.DirectoryServices.AccountManagement.PrincipalContext;
-using ContextType = System.DirectoryServices.AccountManagement.ContextType;
-using GroupPrincipal = System.DirectoryServices.AccountManagement.GroupPrincipal;
-using Principal = System.DirectoryServices.AccountManagement.Principal;
+using System.Management;
+using System.DirectoryServices.AccountManagement;
 using System.Linq;
-using UserPrincipal = System.DirectoryServices.AccountManagement.UserPrincipal;
 
 namespace SpExec.Enterprise.ADSync.Common
 {

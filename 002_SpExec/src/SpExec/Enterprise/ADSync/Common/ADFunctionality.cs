@@ -236,10 +236,10 @@ namespace SpExec.Enterprise.ADSync.Common
                     }
 
                     rootUnderTest = AdminRoot;
-                    var isAdmintRootValid = false;
+                    var isAdminRootValid = false;
                     try
                     {
-                        isAdmintRootValid = coreADFunc.GetGroupParentGroups(context, AdminRoot).Any(x => x.Name == Root);
+                        isAdminRootValid = coreADFunc.GetGroupParentGroups(context, AdminRoot).Any(x => x.Name == Root);
                     }
                     catch (Exception e)
                     {
@@ -252,7 +252,7 @@ namespace SpExec.Enterprise.ADSync.Common
                     var isAuthorsRootValid = !checkGroupsRoot;
                     var isTranscriptionistsRootValid = !checkGroupsRoot;
 
-                    if (isAdmintRootValid && checkGroupsRoot)
+                    if (isAdminRootValid && checkGroupsRoot)
                     {
                         rootUnderTest = AuthorsRoot;
                         try
@@ -275,7 +275,7 @@ namespace SpExec.Enterprise.ADSync.Common
                         }
                     }
 
-                    if (!isAdmintRootValid)
+                    if (!isAdminRootValid)
                         missingGroups.Add(AdminRoot);
                     if (!isAuthorsRootValid)
                         missingGroups.Add(AuthorsRoot);
@@ -284,7 +284,7 @@ namespace SpExec.Enterprise.ADSync.Common
 
                     // The list can name a group that exists but is not placed directly under Root,
                     // not only one that is absent.
-                    return (isAdmintRootValid && isAuthorsRootValid && isTranscriptionistsRootValid, missingGroups);
+                    return (isAdminRootValid && isAuthorsRootValid && isTranscriptionistsRootValid, missingGroups);
                 }
             }
             catch (Exception e)
@@ -464,14 +464,13 @@ namespace SpExec.Enterprise.ADSync.Common
             ADCoreFunctionality coreADFunc = ObjectFactory.GetInstance<ADCoreFunctionality>();
             using (var context = coreADFunc.CreateContext())
             {
-                foreach (var dict in namesOfGroupsAndUsersByAdRootGroups)
+                foreach (var namesOfGroupsAndUsersByAdRootGroup in namesOfGroupsAndUsersByAdRootGroups)
                 {
-                    var aux_namesOfGroupsAndUsersByAdRootGroup = dict;
-                    var parentName = aux_namesOfGroupsAndUsersByAdRootGroup == namesOfGroupsAndUsersByAdRootGroups[0] ? AuthorsRoot : TranscriptionistsRoot;
+                    var parentName = namesOfGroupsAndUsersByAdRootGroup == namesOfGroupsAndUsersByAdRootGroups[0] ? AuthorsRoot : TranscriptionistsRoot;
 
                     using (GroupPrincipal adRootGroup = coreADFunc.FindGroup(context, parentName))
                     {
-                        foreach (var g in aux_namesOfGroupsAndUsersByAdRootGroup)
+                        foreach (var g in namesOfGroupsAndUsersByAdRootGroup)
                         {
                             var groupName = g.Key;
                             GroupPrincipal groupToFill = null;
@@ -576,17 +575,17 @@ namespace SpExec.Enterprise.ADSync.Common
             // True only when AuthorsAllowedToUseMobile exists and Root is one of its direct
             // parents. Any directory error gives false.
             LogEnter("ADFunctionality", "CheckSEEAllowedAuthMobileGroupValidity");
-            var adFunctionality = ObjectFactory.GetInstance<ADCoreFunctionality>(false);
+            var coreADFunc = ObjectFactory.GetInstance<ADCoreFunctionality>(false);
             try
             {
-                using (var context = adFunctionality.CreateContext())
+                using (var context = coreADFunc.CreateContext())
                 {
-                    var seeAllowedAuthMobileExists = adFunctionality.FindGroup(context, AuthorsAllowedToUseMobile) != null;
+                    var seeAllowedAuthMobileExists = coreADFunc.FindGroup(context, AuthorsAllowedToUseMobile) != null;
                     var seeAllowedAuthMobileBelongsToRule = false;
 
                     if (seeAllowedAuthMobileExists)
                     {
-                        seeAllowedAuthMobileBelongsToRule = adFunctionality.GetGroupParentGroups(context, AuthorsAllowedToUseMobile).Any(x => x.Name == Root);
+                        seeAllowedAuthMobileBelongsToRule = coreADFunc.GetGroupParentGroups(context, AuthorsAllowedToUseMobile).Any(x => x.Name == Root);
                     }
                     return seeAllowedAuthMobileExists && seeAllowedAuthMobileBelongsToRule;
                 }
@@ -601,10 +600,10 @@ namespace SpExec.Enterprise.ADSync.Common
         public EMSUsers CollectEMSUsers()
         {
             LogEnter("ADFunctionality", "CollectEMSUsers");
-            var adFunctionality = ObjectFactory.GetInstance<ADCoreFunctionality>(false);
+            var coreADFunc = ObjectFactory.GetInstance<ADCoreFunctionality>(false);
             try
             {
-                using (var context = adFunctionality.CreateContext())
+                using (var context = coreADFunc.CreateContext())
                 {
                     // EMS users are direct users or group members of group SEEAllowedAuthMobile
                     // the SEEAllowedAuthMobile group can contain users and new style author groups (not only the direct author users)
@@ -612,15 +611,14 @@ namespace SpExec.Enterprise.ADSync.Common
                     // these user would appear in author groups but shall not appear to use PSO
 
                     // a) all groups which are members of authors group become valid groups
-                    var authorGroups = adFunctionality.GetChildrenOfGroup(context, AuthorsRoot)
-                        .Where(authorGroupMember => authorGroupMember is GroupPrincipal).Select(authorGroupMember => authorGroupMember as GroupPrincipal);
+                    var authorGroups = coreADFunc.GetChildrenOfGroup(context, AuthorsRoot).OfType<GroupPrincipal>();
 
                     // b) members of SEEAllowedAuthMobile group can be
                     //      1) users
                     //      2) groups, we take them as valid groups to compare with authors groups and filter out valid and invalid users
-                    var emsGroupMembers = adFunctionality.GetChildrenOfGroup(context, AuthorsAllowedToUseMobile);
-                    var directEmsUsers = emsGroupMembers.Where(emsGroupMember => emsGroupMember is UserPrincipal).Select(emsGroupMember => emsGroupMember as UserPrincipal);
-                    var emsGroups = emsGroupMembers.Where(emsGroupMember => emsGroupMember is GroupPrincipal).Select(emsGroupMember => emsGroupMember as GroupPrincipal);
+                    var emsGroupMembers = coreADFunc.GetChildrenOfGroup(context, AuthorsAllowedToUseMobile);
+                    var directEmsUsers = emsGroupMembers.OfType<UserPrincipal>();
+                    var emsGroups = emsGroupMembers.OfType<GroupPrincipal>();
 
                     var validEmsUsers = new List<EMSUser>();
                     var invalidEmsUsers = new List<EMSUser>();

@@ -2,6 +2,7 @@ using Zentevik.GALNENIA.SpeechExec;
 using Zentevik.GALNENIA.SpeechExec.Core;
 using System;
 using System.Collections.Generic;
+using System.DirectoryServices.AccountManagement;
 using System.Text.RegularExpressions;
 namespace SpExec.Enterprise.ADSync.Common
 {
@@ -64,25 +65,25 @@ namespace SpExec.Enterprise.ADSync.Common
         }
 
         /// <summary>
-        /// gets the authro/transcriptionists groups
+        /// gets the author/transcriptionists groups
         /// </summary>
         /// <param name="authorGroups">true: author groups; false: transcriptionist</param>
         virtual internal string[] GetGroups(bool authorGroups)
         {
             // Returns only direct children that are groups. Users under the root are skipped.
             Trace.LogEnter("ADGroupFunctionality", "GetGroups", "{0}", authorGroups);
-            var adFunc = ObjectFactory.GetInstance<ADCoreFunctionality>();
+            var coreADFunc = ObjectFactory.GetInstance<ADCoreFunctionality>();
             try
             {
                 // The principal context is disposed on every path, including when an exception
                 // returns null.
-                using (var context = adFunc.CreateContext())
+                using (var context = coreADFunc.CreateContext())
                 {
-                    var principals = adFunc.GetChildrenOfGroup(context, authorGroups ? ADFunctionality.AuthorsRoot : ADFunctionality.TranscriptionistsRoot);
+                    var principals = coreADFunc.GetChildrenOfGroup(context, authorGroups ? ADFunctionality.AuthorsRoot : ADFunctionality.TranscriptionistsRoot);
                     var result = new List<string>();
                     foreach (var principal in principals)
                     {
-                        if (principal is System.DirectoryServices.AccountManagement.GroupPrincipal)
+                        if (principal is GroupPrincipal)
                         {
                             result.Add(principal.Name);
                         }
@@ -100,20 +101,19 @@ namespace SpExec.Enterprise.ADSync.Common
         virtual internal ADUser[] GetUsersFromGroup(string groupName)
         {
             Trace.LogEnter("ADGroupFunctionality", "GetUsersFromGroup", "{0}", groupName);
-            var adFunc = ObjectFactory.GetInstance<ADCoreFunctionality>();
+            var coreADFunc = ObjectFactory.GetInstance<ADCoreFunctionality>();
             try
             {
-                using (var context = adFunc.CreateContext())
+                using (var context = coreADFunc.CreateContext())
                 {
                     // Only user principals become ADUser. Nested groups are not expanded, so their
                     // members are not listed.
-                    var principals = adFunc.GetChildrenOfGroup(context, groupName);
+                    var principals = coreADFunc.GetChildrenOfGroup(context, groupName);
                     var result = new List<ADUser>();
                     foreach (var principal in principals)
                     {
-                        if (principal is System.DirectoryServices.AccountManagement.UserPrincipal)
+                        if (principal is UserPrincipal userPrincipal)
                         {
-                            var userPrincipal = (System.DirectoryServices.AccountManagement.UserPrincipal)principal;
                             // A null or empty DisplayName falls back to the logon name through the
                             // ADUser constructor.
                             result.Add(new ADUser(principal.SamAccountName, principal.DisplayName, userPrincipal.GivenName, userPrincipal.Surname));

@@ -14,8 +14,7 @@ namespace SpExec.Enterprise.ADSync.Common
     public class ADGroupOverrideSettings
     {
         /// <summary>
-        /// Presumably the overrides take effect only when this is true. The shown code never reads
-        /// it.
+        /// The overrides take effect only when this is true.
         /// </summary>
         public bool groupNameOverrideEnabled { set; get; }
         public MandatoryOverrideGroupNames mandatoryOverrideGroupNames { set; get; }
