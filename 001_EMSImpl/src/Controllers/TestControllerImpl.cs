@@ -36,7 +36,7 @@ namespace EMS.Impl.Controllers
         private const string CustomTempRootFolderPath = "CustomTempRootFolderPath";
 
         /// <summary>
-        /// Step IDs carry a numeric prefix; the shown code only sets and reports them, so any
+        /// Step IDs carry a numeric prefix; this class only sets and reports them, so any
         /// ordering of results by ID happens outside this class.
         /// </summary>
         private const string StepIDSEERootFoundInConfig = "001_SEERootFoundInConfig";
@@ -87,7 +87,7 @@ namespace EMS.Impl.Controllers
                 configurationTestResult.AddRange(ValidateSEEMobileConfiguration());
                 // Stops before the license checks, since they read the settings file under SEERoot
                 // and would only repeat the basic failure.
-                if(configurationTestResult.Any(r => r.StepResult == "FAIL"))
+                if(configurationTestResult.Any(r => r.StepResult == TestHelper.Failure))
                 {
                     return TestHelper.GetFailureResponse(configurationTestResult, ServiceName);
                 }
@@ -96,7 +96,7 @@ namespace EMS.Impl.Controllers
                 configurationTestResult.AddRange(ValidateLicenseServerConfiguration());
                 // Any "FAIL" among all results so far, including the time entry, turns the whole
                 // response into a failure.
-                if (configurationTestResult.Any(r => r.StepResult == "FAIL"))
+                if (configurationTestResult.Any(r => r.StepResult == TestHelper.Failure))
                 {
                     return TestHelper.GetFailureResponse(configurationTestResult, ServiceName);
                 }
@@ -298,8 +298,8 @@ namespace EMS.Impl.Controllers
                 return new TestStepResult(false, string.Format(Resources.StepIDLicenseServerPortFoundInConfigException, ex.Message));
             }
 
-            // Valid TCP port range is 1 to 65535; 0 or a negative value fails.
-            if (_LicenseServerPort < 1 || _LicenseServerPort > 65535)
+            // Valid TCP port range is 1 to IPEndPoint.MaxPort (65535); 0 or a negative value fails.
+            if (_LicenseServerPort < 1 || _LicenseServerPort > IPEndPoint.MaxPort)
             {
                 return new TestStepResult(false, Resources.StepIDLicenseServerPortInConfigFailureDescription);
             }
@@ -341,12 +341,12 @@ namespace EMS.Impl.Controllers
 
             // Every TempRootFolderType value is checked, so a new enum member is picked up
             // automatically.
-            foreach (var tempRootFolderType in Enum.GetValues(typeof(TempRootFolderType)))
+            foreach (TempRootFolderType tempRootFolderType in Enum.GetValues(typeof(TempRootFolderType)))
             {
                 // Request TempRootFolderValidationResult
-                var validationResult = configurationHelper.ValidateSpecificTempRootFolderPath((TempRootFolderType) tempRootFolderType);
+                var validationResult = configurationHelper.ValidateSpecificTempRootFolderPath(tempRootFolderType);
                 // A Custom folder with no path is reported as skipped, not as failed.
-                if (((TempRootFolderType) tempRootFolderType).Equals(TempRootFolderType.Custom) && string.IsNullOrWhiteSpace(validationResult.TempRootFolderPath))
+                if (tempRootFolderType.Equals(TempRootFolderType.Custom) && string.IsNullOrWhiteSpace(validationResult.TempRootFolderPath))
                 {
                     // Custom folder path is skipped when it has never been set
                     validationResultsSerialized += $"{tempRootFolderType}: {ValidationStepResult.Skipped}";

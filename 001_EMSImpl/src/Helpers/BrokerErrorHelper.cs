@@ -19,9 +19,9 @@ namespace EMS.Impl.Helpers
         {
             Trace.LogEnter("BrokerErrorHelper", "CreateFaultForException");
 
-            if (ex is UserValidationException)
+            if (ex is UserValidationException userValidationException)
             {
-                var fault = ((UserValidationException)ex).ValidationErrorReason == UserValidationErrorReason.FailedToAuthenticateAtEMSLicenserServer ? new AuthenticationFault(AuthenticationErrors.EMSLicenseAuthenticationFailed) : new AuthenticationFault();
+                var fault = userValidationException.ValidationErrorReason == UserValidationErrorReason.FailedToAuthenticateAtEMSLicenserServer ? new AuthenticationFault(AuthenticationErrors.EMSLicenseAuthenticationFailed) : new AuthenticationFault();
                 return new FaultException<AuthenticationFault>(fault);
             }
 

@@ -14,8 +14,7 @@ namespace EMS.Impl.Helpers
             XPathNodeIterator it = nav.Select("/BlockList/Latest");
             while (it.MoveNext())
             {
-                string value = it.Current.Value;
-                list.Add(value);
+                list.Add(it.Current.Value);
             }
 
             return list.ToArray();

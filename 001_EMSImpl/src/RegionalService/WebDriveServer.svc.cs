@@ -32,11 +32,11 @@ namespace EMS.Impl.RegionalService
                 defender.AuthenticateUser();
                 defender.CheckValidityOfConnectedDevice();
 
-                var df = new DictationFileNameHelper();
+                var dfnh = new DictationFileNameHelper();
                 if (dictationFileStatus.Length == 1
                     && dictationFileStatus[0].OriginalFile == null
                     && dictationFileStatus[0].CurrentFile != null
-                    && df.IsProperlyNamedXmlFile(dictationFileStatus[0].CurrentFile.Name))
+                    && dfnh.IsProperlyNamedXmlFile(dictationFileStatus[0].CurrentFile.Name))
                 {
                     //only a new dictation properties file was provided to be uploaded
                     throw new DictationNotSupportedException("New dictation cannot be created by the dictation property file only.");
@@ -49,7 +49,6 @@ namespace EMS.Impl.RegionalService
                     .Select(clientFile => new BeginUploadResult { Name = clientFile.CurrentFile.Name, UploadToken = new UploadToken { TransferId = Guid.NewGuid().ToString() } })
                     .ToArray();
 
-                var dfnh = new DictationFileNameHelper();
                 foreach (BeginUploadResult beginUploadResult in beginUploadResults)
                 {
                     var dictationChunkFolderPath = dfnh.GetDictationChunkFileDir(beginUploadResult.UploadToken.TransferId);
@@ -159,14 +158,12 @@ namespace EMS.Impl.RegionalService
 
                 string storageAccount = ConfigurationHelper.GetBaseURL(EMSUrlType.StorageAccount);
 
-                var fileTransferToken = new FileTransferToken
+                return new FileTransferToken
                 {
                     TransferId = transferId,
                     AccessSignature = "?accessSignature=" + transferId,
                     StorageAccount = storageAccount
                 };
-
-                return fileTransferToken;
             }
             catch (Exception ex)
             {
@@ -259,11 +256,10 @@ namespace EMS.Impl.RegionalService
 
                 var userSettingsContext = new UserSettingsContext();
 
-                var folderConfiguration = new FolderConfiguration
+                userSettingsContext.FolderConfiguration = new FolderConfiguration
                 {
                     Folders = new[] { new WebDriveFolder { FolderId = Guid.NewGuid(), FolderType = FolderType.Finished, IsOwnedByMe = true } },
                 };
-                userSettingsContext.FolderConfiguration = folderConfiguration;
 
                 return userSettingsContext;
             }
@@ -304,9 +300,7 @@ namespace EMS.Impl.RegionalService
                                                     State = (int)dictCacheItem.State
                                                 });
 
-                var dictationsContext = new DictationsContext { DictationInfos = dictationInfos.ToArray() };
-
-                return dictationsContext;
+                return new DictationsContext { DictationInfos = dictationInfos.ToArray() };
             }
             catch (Exception ex)
             {
@@ -405,9 +399,7 @@ namespace EMS.Impl.RegionalService
                 throw new DictationChangedOnServerException(changedClientFiles, unchangedClientFiles);
             }
 
-            var serverDictationInfo = new ServerDictationInfo { CacheItem = dictationCacheItem, Files = dictationFilesForDictationCacheItem };
-
-            return serverDictationInfo;
+            return new ServerDictationInfo { CacheItem = dictationCacheItem, Files = dictationFilesForDictationCacheItem };
         }
 
         private void EndUploadFile(WebDriveFileClientStatusForUploadWithToken currentClientFile, ServerDictationInfo serverDictInfo, string folderPath)
