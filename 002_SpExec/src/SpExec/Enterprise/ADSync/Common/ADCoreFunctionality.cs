@@ -131,21 +131,18 @@ namespace SpExec.Enterprise.ADSync.Common
 			if (groupPrincipal == null)
 			{
 				groupPrincipal = new GroupPrincipal(context, groupName);
-				var saved = false;
+				// The new group must exist in the store before it can be added as a member; if
+				// adding throws, the saved principal is deleted. Either error is rethrown.
+				groupPrincipal.Save(context);
 				try
 				{
-					// The new group must exist in the store before it can be added as a member; if
-					// adding throws, the saved principal is deleted. Either error is rethrown.
-					groupPrincipal.Save(context);
-					saved = true;
 					// The parent is not saved here, so this membership is not persisted by this
 					// method.
 					parentGroupPrincipal.Members.Add(groupPrincipal);
 				}
 				catch
 				{
-					if (saved)
-						groupPrincipal.Delete();
+					groupPrincipal.Delete();
 					throw;
 				}
 			}
@@ -171,19 +168,16 @@ namespace SpExec.Enterprise.ADSync.Common
 			{
 				// The last argument enables the account at creation.
 				userPrincipal = new UserPrincipal(context, username, password, true);
-				var saved = false;
+				// The user is saved, and so exists, before being added; if adding fails the
+				// saved user is deleted. Either exception is rethrown.
+				userPrincipal.Save(context);
 				try
 				{
-					// The user is saved, and so exists, before being added; if adding fails the
-					// saved user is deleted. Either exception is rethrown.
-					userPrincipal.Save(context);
-					saved = true;
 					groupPrincipal.Members.Add(userPrincipal);
 				}
 				catch
 				{
-					if (saved)
-						userPrincipal.Delete();
+					userPrincipal.Delete();
 					throw;
 				}
 			}
